@@ -188,7 +188,6 @@ namespace SLGetFENVEREXInfoNS
                 m_fenverexInfo.MinBackTimerTime = fenverexInfo.MinBackTimerTime;
                 m_fenverexInfo.HideZero = fenverexInfo.HideZero;
                 m_fenverexInfo.IsAdditionTime = fenverexInfo.IsAdditionTime;
-                m_fenverexInfo.AdditionTime = fenverexInfo.AdditionTime;
                 m_fenverexInfo.MaxAdditionTime = fenverexInfo.MaxAdditionTime;
                 m_fenverexInfo.IsStopTimeDuringAdditionTime = fenverexInfo.IsStopTimeDuringAdditionTime;
                 m_fenverexInfo.Team1FoulsCount = fenverexInfo.Team1FoulsCount;

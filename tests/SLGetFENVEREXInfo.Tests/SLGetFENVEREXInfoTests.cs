@@ -348,6 +348,23 @@ namespace SLGetFENVEREXInfo.Tests
         }
 
         [Fact]
+        public void AdditionTimeKeepsItsBaseWithinTwoTenths()
+        {
+            FenverexInfo first = State(100, 0);
+            first.IsAdditionTime = true;
+            first.AdditionTime = 10;
+            first.AdditionTimeLastUpdateTime = t0;
+            FenverexInfo second = State(105, 5);
+            second.IsAdditionTime = true;
+            second.AdditionTime = 15;
+            second.AdditionTimeLastUpdateTime = t0.AddSeconds(5);
+            Send(first, second);
+
+            host.GetAdditionTime(At(6), out double addTime, out _);
+            Assert.Equal(16, addTime, 3);
+        }
+
+        [Fact]
         public void ReverseTimeAndClamps()
         {
             FenverexInfo state = State(600, 0);
