@@ -17,12 +17,24 @@ namespace SLGetFENVEREXInfo.Tests
         private static readonly DateTime t0 = new DateTime(2026, 1, 1, 12, 0, 0);
 
         private readonly SLGetFENVEREXInfoNS.SLGetFENVEREXInfo host = new SLGetFENVEREXInfoNS.SLGetFENVEREXInfo();
+        private readonly object savedAddress = Registry.CurrentUser.CreateSubKey(RegPath).GetValue("NetTCP");
         private ISLGetFENVEREXInfoService sender;
         private Action release;
 
         public void Dispose()
         {
             release?.Invoke();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegPath))
+            {
+                if (savedAddress == null)
+                {
+                    key.DeleteValue("NetTCP", false);
+                }
+                else
+                {
+                    key.SetValue("NetTCP", savedAddress);
+                }
+            }
         }
 
         private static long At(double seconds)
