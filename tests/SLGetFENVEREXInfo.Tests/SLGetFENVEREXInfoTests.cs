@@ -93,6 +93,15 @@ namespace SLGetFENVEREXInfo.Tests
             return state;
         }
 
+        private static FenverexInfo Added(double time, double seconds, double additionTime)
+        {
+            FenverexInfo state = State(time, seconds);
+            state.IsAdditionTime = true;
+            state.AdditionTime = additionTime;
+            state.AdditionTimeLastUpdateTime = state.LastUpdateTime;
+            return state;
+        }
+
         private double PlayTime(double seconds)
         {
             host.GetPlayTimeExt(At(seconds), out _, out double time, out _);
@@ -242,10 +251,7 @@ namespace SLGetFENVEREXInfo.Tests
         [Fact]
         public void AdditionTime()
         {
-            FenverexInfo state = State(100, 0);
-            state.IsAdditionTime = true;
-            state.AdditionTime = 10;
-            state.AdditionTimeLastUpdateTime = t0;
+            FenverexInfo state = Added(100, 0, 10);
             state.MaxAdditionTime = 3;
             Send(state);
 
@@ -362,16 +368,7 @@ namespace SLGetFENVEREXInfo.Tests
         [Fact]
         public void AdditionTimeKeepsItsBaseWithinTwoTenths()
         {
-            FenverexInfo first = State(100, 0);
-            first.IsAdditionTime = true;
-            first.AdditionTime = 10;
-            first.AdditionTimeLastUpdateTime = t0;
-            FenverexInfo second = State(105, 5);
-            second.IsAdditionTime = true;
-            second.AdditionTime = 15;
-            second.AdditionTimeLastUpdateTime = t0.AddSeconds(5);
-            Send(first, second);
-
+            Send(Added(100, 0, 10), Added(105, 5, 15));
             host.GetAdditionTime(At(6), out double addTime, out _);
             Assert.Equal(16, addTime, 3);
         }
