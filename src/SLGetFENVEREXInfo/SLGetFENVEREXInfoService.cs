@@ -147,11 +147,11 @@ namespace SLGetFENVEREXInfoNS
                 bool bForcePenUpdate = (m_fenverexInfo.PenaltyCount != fenverexInfo.PenaltyCount);
 
                 double dCurTime = (m_fenverexInfo.IsReverseTime) ?
-                    (m_fenverexInfo.Time - (fenverexInfo.LastUpdateTime.Ticks - m_fenverexInfo.LastUpdateTime.Ticks) / 10000000.0) :
-                    (m_fenverexInfo.Time + (fenverexInfo.LastUpdateTime.Ticks - m_fenverexInfo.LastUpdateTime.Ticks) / 10000000.0);
+                    (m_fenverexInfo.Time - (fenverexInfo.LastUpdateTime.Ticks - m_fenverexInfo.LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond) :
+                    (m_fenverexInfo.Time + (fenverexInfo.LastUpdateTime.Ticks - m_fenverexInfo.LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond);
 
-                bool bNeedTimeUpdate = (Math.Abs(m_fenverexInfo.BackTimerTime - ((fenverexInfo.BackTimerLastUpdateTime.Ticks - m_fenverexInfo.BackTimerLastUpdateTime.Ticks) / 10000000.0) - fenverexInfo.BackTimerTime) > 0.2f);
-                bool bNeedAddTimeUdate = Math.Abs(m_fenverexInfo.AdditionTime + (fenverexInfo.AdditionTimeLastUpdateTime.Ticks - m_fenverexInfo.AdditionTimeLastUpdateTime.Ticks) / 10000000.0 - fenverexInfo.AdditionTime) > 0.2f;
+                bool bNeedTimeUpdate = (Math.Abs(m_fenverexInfo.BackTimerTime - ((fenverexInfo.BackTimerLastUpdateTime.Ticks - m_fenverexInfo.BackTimerLastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond) - fenverexInfo.BackTimerTime) > 0.2f);
+                bool bNeedAddTimeUdate = Math.Abs(m_fenverexInfo.AdditionTime + (fenverexInfo.AdditionTimeLastUpdateTime.Ticks - m_fenverexInfo.AdditionTimeLastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond - fenverexInfo.AdditionTime) > 0.2f;
                 bool bAddTimStateUpdate = (m_fenverexInfo.IsAdditionTime != fenverexInfo.IsAdditionTime);
                 bool bNeedRunningTimeUpdate = fenverexInfo.IsRunning ? (Math.Abs(dCurTime - fenverexInfo.Time) > 0.2f) : (Math.Abs(m_fenverexInfo.Time - fenverexInfo.Time) > 0.01f);
 
@@ -225,7 +225,7 @@ namespace SLGetFENVEREXInfoNS
                         }
                         else
                         {
-                            double dCurPenTime = m_fenverexInfo.Penalties[i].Time - (fenverexInfo.LastUpdateTime.Ticks - m_lastPenUpdateTime[i].Ticks) / 10000000.0;
+                            double dCurPenTime = m_fenverexInfo.Penalties[i].Time - (fenverexInfo.LastUpdateTime.Ticks - m_lastPenUpdateTime[i].Ticks) / (double)TimeSpan.TicksPerSecond;
 
                             if (Math.Abs(dCurPenTime - fenverexInfo.Penalties[i].Time) > 0.5)
                             {
@@ -287,9 +287,9 @@ namespace SLGetFENVEREXInfoNS
                         {
                             dCurTime = m_fenverexInfo.Times[i].IsReverse ?
                                 (m_fenverexInfo.Times[i].Time -
-                                    (fenverexInfo.Times[i].LastUpdateTime.Ticks - m_fenverexInfo.Times[i].LastUpdateTime.Ticks) / 10000000.0) :
+                                    (fenverexInfo.Times[i].LastUpdateTime.Ticks - m_fenverexInfo.Times[i].LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond) :
                                 (m_fenverexInfo.Times[i].Time +
-                                    (fenverexInfo.Times[i].LastUpdateTime.Ticks - m_fenverexInfo.Times[i].LastUpdateTime.Ticks) / 10000000.0);
+                                    (fenverexInfo.Times[i].LastUpdateTime.Ticks - m_fenverexInfo.Times[i].LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond);
                             bNeedTimeUpdate = Math.Abs(dCurTime - fenverexInfo.Times[i].Time) > 0.2f;
                         }
                         else

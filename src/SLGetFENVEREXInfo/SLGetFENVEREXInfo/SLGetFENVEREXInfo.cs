@@ -178,8 +178,8 @@ namespace SLGetFENVEREXInfoNS
                 if (_infoService.FenverexInfo.IsRunning)
                 {
                     pfPlayTimeInSec = _infoService.FenverexInfo.IsReverseTime ?
-                        _infoService.FenverexInfo.Time - (DateTime.Now.Ticks - _infoService.FenverexInfo.LastUpdateTime.Ticks) / 10000000.0 :
-                        _infoService.FenverexInfo.Time + (DateTime.Now.Ticks - _infoService.FenverexInfo.LastUpdateTime.Ticks) / 10000000.0;
+                        _infoService.FenverexInfo.Time - (DateTime.Now.Ticks - _infoService.FenverexInfo.LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond :
+                        _infoService.FenverexInfo.Time + (DateTime.Now.Ticks - _infoService.FenverexInfo.LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond;
                 }
                 else
                 {
@@ -199,8 +199,8 @@ namespace SLGetFENVEREXInfoNS
                 if (_infoService.FenverexInfo.IsRunning && currTime > 0)
                 {
                     pfPlayTimeInSec = _infoService.FenverexInfo.IsReverseTime ?
-                        _infoService.FenverexInfo.Time - (currTime - _infoService.FenverexInfo.LastUpdateTime.Ticks) / 10000000.0 :
-                        _infoService.FenverexInfo.Time + (currTime - _infoService.FenverexInfo.LastUpdateTime.Ticks) / 10000000.0;
+                        _infoService.FenverexInfo.Time - (currTime - _infoService.FenverexInfo.LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond :
+                        _infoService.FenverexInfo.Time + (currTime - _infoService.FenverexInfo.LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond;
                 }
                 else
                 {
@@ -222,7 +222,7 @@ namespace SLGetFENVEREXInfoNS
                 pnPlayerNumber = _infoService.FenverexInfo.Penalties[dwIndex].PlayerNumber;
                 if (_infoService.FenverexInfo.IsRunning)
                 {
-                    pfRestPenaltyTime = _infoService.FenverexInfo.Penalties[dwIndex].Time - (DateTime.Now.Ticks - _infoService.LastPenUpdateTime((int)dwIndex).Ticks) / 10000000.0;
+                    pfRestPenaltyTime = _infoService.FenverexInfo.Penalties[dwIndex].Time - (DateTime.Now.Ticks - _infoService.LastPenUpdateTime((int)dwIndex).Ticks) / (double)TimeSpan.TicksPerSecond;
                 }
                 else
                 {
@@ -243,7 +243,7 @@ namespace SLGetFENVEREXInfoNS
                 pnPlayerNumber = _infoService.FenverexInfo.Penalties[dwIndex].PlayerNumber;
                 if (_infoService.FenverexInfo.IsRunning && currTime > 0)
                 {
-                    pfRestPenaltyTime = _infoService.FenverexInfo.Penalties[dwIndex].Time - (currTime - _infoService.LastPenUpdateTime((int)dwIndex).Ticks) / 10000000.0;
+                    pfRestPenaltyTime = _infoService.FenverexInfo.Penalties[dwIndex].Time - (currTime - _infoService.LastPenUpdateTime((int)dwIndex).Ticks) / (double)TimeSpan.TicksPerSecond;
                 }
                 else
                 {
@@ -322,7 +322,7 @@ namespace SLGetFENVEREXInfoNS
                 if (_infoService.FenverexInfo.IsRunning)
                 {
                     restBackTimerTime = _infoService.FenverexInfo.BackTimerTime -
-                        (DateTime.Now.Ticks - _infoService.FenverexInfo.BackTimerLastUpdateTime.Ticks) / 10000000.0;
+                        (DateTime.Now.Ticks - _infoService.FenverexInfo.BackTimerLastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond;
                 }
                 else
                 {
@@ -347,7 +347,7 @@ namespace SLGetFENVEREXInfoNS
                 if (_infoService.FenverexInfo.IsRunning && _infoService.FenverexInfo.IsAdditionTime && currTime > 0)
                 {
                     addTime = _infoService.FenverexInfo.AdditionTime +
-                        (currTime - _infoService.FenverexInfo.AdditionTimeLastUpdateTime.Ticks) / 10000000.0;
+                        (currTime - _infoService.FenverexInfo.AdditionTimeLastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond;
                 }
                 else
                 {
@@ -387,8 +387,8 @@ namespace SLGetFENVEREXInfoNS
                 if (_infoService.FenverexInfo.Times[timeInd].IsRunning && currTime > 0)
                 {
                     timeInSec = _infoService.FenverexInfo.Times[timeInd].IsReverse ?
-                        _infoService.FenverexInfo.Times[timeInd].Time - (currTime - _infoService.FenverexInfo.Times[timeInd].LastUpdateTime.Ticks) / 10000000.0 :
-                        _infoService.FenverexInfo.Times[timeInd].Time + (currTime - _infoService.FenverexInfo.Times[timeInd].LastUpdateTime.Ticks) / 10000000.0;
+                        _infoService.FenverexInfo.Times[timeInd].Time - (currTime - _infoService.FenverexInfo.Times[timeInd].LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond :
+                        _infoService.FenverexInfo.Times[timeInd].Time + (currTime - _infoService.FenverexInfo.Times[timeInd].LastUpdateTime.Ticks) / (double)TimeSpan.TicksPerSecond;
                 }
                 else
                 {
@@ -503,9 +503,9 @@ namespace SLGetFENVEREXInfoNS
                     _infoService.FenverexInfo.NonStopPlayStartTime > DateTime.MinValue)
                 {
                     if (currTime > 0)
-                        nonStopPlayTimeInSec = (currTime - _infoService.FenverexInfo.NonStopPlayStartTime.Ticks) / 10000000.0;
+                        nonStopPlayTimeInSec = (currTime - _infoService.FenverexInfo.NonStopPlayStartTime.Ticks) / (double)TimeSpan.TicksPerSecond;
                     else
-                        nonStopPlayTimeInSec = (DateTime.Now.Ticks - _infoService.FenverexInfo.NonStopPlayStartTime.Ticks) / 10000000.0;
+                        nonStopPlayTimeInSec = (DateTime.Now.Ticks - _infoService.FenverexInfo.NonStopPlayStartTime.Ticks) / (double)TimeSpan.TicksPerSecond;
                 }
             }
         }
