@@ -203,7 +203,7 @@ namespace SLGetFENVEREXInfoNS
                 // по умолчанию самая свежая информация
                 if (bNeedRunningTimeUpdate || bForceTimeUpdate || bForcePenUpdate)
                 {
-                    for (int i = 0; i < 6; ++i)
+                    for (int i = 0; i < m_lastPenUpdateTime.Length; ++i)
                     {
                         m_lastPenUpdateTime[i] = fenverexInfo.LastUpdateTime;
                     }
