@@ -154,8 +154,8 @@ namespace SLGetFENVEREXInfoNS
         public void GetAnyTime(out int pbPlaying, out double pfCurrentTimeInSec, out int pbIsRunning)
         {
             pbPlaying = 1;
-            uint pnIndex;
-            GetPlayTime(out pnIndex, out pfCurrentTimeInSec, out pbIsRunning);
+            uint pnPeriod;
+            GetPlayTime(out pnPeriod, out pfCurrentTimeInSec, out pbIsRunning);
         }
 
         public void GetDescription(int nIndex, out string pstrInfo)
